@@ -30,7 +30,7 @@ namespace FreeFrp
 
 		public static string POSUpdate(string filename)
 		{
-			return $"https://files.update.example/{filename}";
+			return $"{Environment.GetEnvironmentVariable("POS_UPDATE_URL") ?? "https://files.update.example"}/{filename}";
 		}
 		public string exeName => AppDomain.CurrentDomain.FriendlyName.Replace(".exe", "");
 
@@ -187,6 +187,7 @@ namespace FreeFrp
 		}
 		public virtual void Dispose()
 		{
+			AutoRefreshCancelTokenSource?.Cancel();
 			AutoRefreshCancelTokenSource = null;
 		}
 		#endregion
