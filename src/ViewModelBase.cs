@@ -74,10 +74,18 @@ namespace FreeFrp
 						Directory.CreateDirectory(dir);
 					}
 
-					MoveFiles();
+					try
+					{
+						MoveFiles();
+					}
+					catch (Exception ex)
+					{
+						MessageBox.Show(ex.Message, "安装失败");
+						return;
+					}
 					MessageBox.Show($"启动", "安装完成");
 					Application.Current.Shutdown();
-					Process.Start(destfile);
+					Process.Start(new ProcessStartInfo(destfile) { WorkingDirectory = dir });
 				}
 			});
 		}
@@ -99,7 +107,7 @@ namespace FreeFrp
 		{
 			if (!File.Exists(filename))
 			{
-				var client = new HttpClient();
+				using var client = new HttpClient();
 				var url = POSUpdate($"POS/Template/{filename}");
 				var reply = await client.GetByteArrayAsync(url);
 				File.WriteAllBytes(filename, reply);
@@ -109,7 +117,7 @@ namespace FreeFrp
 		{
 			if (!File.Exists(filename))
 			{
-				var client = new HttpClient();
+				using var client = new HttpClient();
 				var url = POSUpdate($"Tools/exe/{filename}");
 				var reply = await client.GetByteArrayAsync(url);
 				File.WriteAllBytes(filename, reply);
@@ -140,12 +148,15 @@ namespace FreeFrp
 				}
 				File.Delete(source);
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				throw new IOException($"无法移动 {source}:{ex.Message}", ex);
+			}
 		}
 		#region 命令
 		public virtual void ExecuteCommand(string command)
 		{
-			var p = new Process();
+			using var p = new Process();
 			p.StartInfo.FileName = "cmd.exe";
 			p.StartInfo.Arguments = "/c " + command;
 			p.StartInfo.UseShellExecute = false;
@@ -153,9 +164,10 @@ namespace FreeFrp
 			p.StartInfo.RedirectStandardError = true;
 			p.StartInfo.CreateNoWindow = true;
 			p.Start();
-			p.WaitForExit();
+			var error = p.StandardError.ReadToEndAsync();
 			Info = p.StandardOutput.ReadToEnd();
-			Error = p.StandardError.ReadToEnd();
+			p.WaitForExit();
+			Error = error.Result;
 		}
 		#endregion
 
