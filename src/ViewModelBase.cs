@@ -61,13 +61,12 @@ namespace FreeFrp
 		{
 			MakeInstallDirCommand = new DelegateCommand(() =>
 			{
-				var temp = Directory.GetCurrentDirectory();
-				var dir = System.IO.Path.Combine(temp, $"{exeName}");
+				var currentDir = Directory.GetCurrentDirectory();
+				var dir = System.IO.Path.Combine(currentDir, $"{exeName}");
 
-				if (!Directory.Exists(dir) && Path.GetFileName(temp) != exeName)
+				if (!Directory.Exists(dir) && Path.GetFileName(currentDir) != exeName)
 				{
-					var tempfile = Path.Combine(temp, $"{exeName}.exe");
-					var destfile = Path.Combine(temp, exeName, $"{exeName}.exe");
+					var destfile = Path.Combine(currentDir, exeName, $"{exeName}.exe");
 
 					if (!Directory.Exists(dir))
 					{
@@ -134,8 +133,8 @@ namespace FreeFrp
 		{
 			try
 			{
-				var temp = Directory.GetCurrentDirectory();
-				var destfile = Path.Combine(temp, exeName, Path.GetFileName(source));
+				var currentDir = Directory.GetCurrentDirectory();
+				var destfile = Path.Combine(currentDir, exeName, Path.GetFileName(source));
 
 
 				if (!File.Exists(source))
