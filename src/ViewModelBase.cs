@@ -62,7 +62,7 @@ namespace FreeFrp
 			MakeInstallDirCommand = new DelegateCommand(() =>
 			{
 				var currentDir = Directory.GetCurrentDirectory();
-				var dir = System.IO.Path.Combine(currentDir, $"{exeName}");
+				var dir = Path.Combine(currentDir, exeName);
 
 				if (!Directory.Exists(dir) && Path.GetFileName(currentDir) != exeName)
 				{
@@ -82,7 +82,7 @@ namespace FreeFrp
 						MessageBox.Show(ex.Message, "安装失败");
 						return;
 					}
-					MessageBox.Show($"启动", "安装完成");
+					MessageBox.Show("启动", "安装完成");
 					Application.Current.Shutdown();
 					Process.Start(new ProcessStartInfo(destfile) { WorkingDirectory = dir });
 				}
@@ -180,11 +180,11 @@ namespace FreeFrp
 				{
 					while (!(AutoRefreshCancelTokenSource?.IsCancellationRequested ?? true))
 					{
-						ExecuteCommand($"service.exe status");
+						ExecuteCommand("service.exe status");
 						await Task.Delay(2000, AutoRefreshCancelTokenSource?.Token ?? new CancellationToken(true));
 					}
 				}
-				catch (System.Threading.Tasks.TaskCanceledException)
+				catch (TaskCanceledException)
 				{
 					Info = "停止读取状态";
 				}
